@@ -16,6 +16,7 @@ namespace GitManagedBA;
 internal class GitBootstrapperApplication : GTBootstrapperApplication
 {
     private bool _silent;
+    protected override bool Silent => _silent;
 
     /// <summary>
     /// The window is built but hidden; showing it is left to later code.
@@ -76,6 +77,7 @@ internal class GitBootstrapperApplication : GTBootstrapperApplication
     protected override void OnCreate(CreateEventArgs args)
     {
         base.OnCreate(args);
+        PlanPackageBegin += OnPlanPackageBegin;
 
         // Any launch action other than Install (repair, uninstall, modify) ends the process at
         // once with exit code 0.
