@@ -88,23 +88,22 @@ internal class GitBootstrapperApplication : GTBootstrapperApplication
         }
         try
         {
-            var hike = GetHKLMKey(@"SOFTWARE\GALRORA\GENIUS TOOLS Starter", engine);
+            using var hike = GetHKLMKey(@"SOFTWARE\GALRORA\GENIUS TOOLS Starter", engine);
             // A registry value from an earlier install takes precedence over the built-in default
             // folder, and an installDir= argument takes precedence over both.
             var installDir = hike?.GetValue("InstallDir")?.ToString() ?? @"C:\GTSTARTER";
 
             if (args.Command.CommandLine.Contains("installDir="))
             {
-                // Splitting on single spaces means quoted values are not treated as one token.
-                var strings = args.Command.CommandLine.Split(' ');
+                // A quoted value, spaces and all, is one token.
+                var strings = System.Text.RegularExpressions.Regex.Matches(args.Command.CommandLine, "(?:\"[^\"]*\"|[^ ])+").Select(m => m.Value);
                 foreach (var s in strings)
                 {
                     if (s.StartsWith("installDir="))
                     {
-                        // Takes everything after "installDir=" up to the next space, so a path
-                        // containing spaces is cut at the first space. The first matching token
-                        // wins.
-                        installDir = s.Substring("installDir=".Length);
+                        // Takes everything after "installDir=", without quotes. The first matching
+                        // token wins.
+                        installDir = s.Substring("installDir=".Length).Trim('"');
                         break;
                     }
                 }

@@ -26,6 +26,9 @@ public class GitBootstrapperApplicationTests
         Assert.Equal(1, engine.GetVariableNumeric("CreateService"));
         Assert.Equal("0", engine.GetVariableString("FOUNDINSTALL"));
         Assert.Equal(1, engine.GetVariableNumeric("EulaAcceptCheckbox"));
+
+        (_, engine) = Create(@"installDir=""D:\My GT"" silent=true");
+        Assert.Equal(@"D:\My GT", engine.GetVariableString("InstallFolder"));
     }
 
     [Fact]
