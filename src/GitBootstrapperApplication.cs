@@ -88,10 +88,10 @@ internal class GitBootstrapperApplication : GTBootstrapperApplication
         }
         try
         {
-            using var hike = GetHKLMKey(@"SOFTWARE\GALRORA\GENIUS TOOLS Starter", engine);
+            using var key = GetHKLMKey(@"SOFTWARE\GALRORA\GENIUS TOOLS Starter", engine);
             // A registry value from an earlier install takes precedence over the built-in default
             // folder, and an installDir= argument takes precedence over both.
-            var installDir = hike?.GetValue("InstallDir")?.ToString() ?? @"C:\GTSTARTER";
+            var installDir = key?.GetValue("InstallDir")?.ToString() ?? @"C:\GTSTARTER";
 
             if (args.Command.CommandLine.Contains("installDir="))
             {
@@ -125,7 +125,7 @@ internal class GitBootstrapperApplication : GTBootstrapperApplication
                     }
                 }
             }
-            else if (hike is not null)
+            else if (key is not null)
             {
                 engine.SetVariableNumeric("CreateShares", 0);
             }
@@ -145,7 +145,7 @@ internal class GitBootstrapperApplication : GTBootstrapperApplication
 
             // FOUNDINSTALL is copied from the earlier install's key, or "0" when there is no key
             // or no value.
-            engine.SetVariableString("FOUNDINSTALL", hike?.GetValue("FOUNDINSTALL")?.ToString() ?? "0", false);
+            engine.SetVariableString("FOUNDINSTALL", key?.GetValue("FOUNDINSTALL")?.ToString() ?? "0", false);
 
             // Silent mode pre-accepts the license by setting the checkbox variable, so pages that
             // check it see it as already ticked.
