@@ -25,7 +25,7 @@ internal class GitBootstrapperApplication : GTBootstrapperApplication
     {
         var window = base.CreateWindow(viewModel);
         // Custom page resources are merged into the window so the pages can resolve their styles.
-        window.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("pack://application:,,,/GitManagedBA;component/CusotmPages.xaml") });
+        window.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("pack://application:,,,/GitManagedBA;component/CustomPages.xaml") });
         ((GTBootstrapperViewModel)window.DataContext).Icon = new BitmapImage(new Uri("pack://application:,,,/GitManagedBA;component/gts_metro_icon_window_grey.ico"));
         window.Hide();
         return window;
